@@ -1,5 +1,4 @@
 using TalviTo.SMI.Install.Bootstrapper.ServiceAdapters;
-using RegistryAdapter.Models;
 
 namespace TalviTo.SMI.Install.Bootstrapper.Configuration
 {

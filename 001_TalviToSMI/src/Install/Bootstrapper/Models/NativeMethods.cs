@@ -24,5 +24,21 @@ namespace TalviTo.SMI.Install.Bootstrapper.Models
 
         [DllImport("user32.dll")]
         public static extern int EnableMenuItem(IntPtr hMenu, int IDEnableItem, int enable);
+
+        [DllImport("user32.dll")]
+        public static extern bool DrawMenuBar(IntPtr hWnd);
+
+        /// <summary>
+        /// Greys out or enables the close command of the window's system menu.
+        /// </summary>
+        public static void SetCloseButton(IntPtr hWnd, bool enable)
+        {
+            IntPtr hMenu = GetSystemMenu(hWnd, false);
+            if (hMenu != IntPtr.Zero)
+            {
+                EnableMenuItem(hMenu, SC_CLOSE, MF_BYCOMMAND | (enable ? MF_ENABLED : MF_GRAYED));
+                DrawMenuBar(hWnd);
+            }
+        }
     }
 }

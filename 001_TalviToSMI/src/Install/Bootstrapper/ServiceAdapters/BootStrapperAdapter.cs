@@ -25,7 +25,6 @@ using TalviTo.SMI.Tools.Common.ServiceAdapters.StateServiceAdapter;
 using TalviTo.SMI.Tools.Common.ServiceAdapters.TelemetryServiceAdapter;
 using TalviTo.SMI.Tools.Common.ServiceAdapters.WindowsServiceAdapter;
 using TalviTo.SMI.Tools.Common.ServiceClients.AppState;
-using TalviTo.SMI.Tools.Common.ServiceClient.Models;
 using System;
 using System.IO;
 using System.Linq;

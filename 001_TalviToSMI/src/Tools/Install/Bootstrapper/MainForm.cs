@@ -1348,12 +1348,12 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                                     state.Message = msg;
                                     bootStrapperAdapter.BootstrapperEvent.TriggerEvent(state);
 
-                                    var logEvent = new Tools.Common.ServiceAdapters.Models.LogEventArgs
+                                    var urlLogEvent = new Tools.Common.ServiceAdapters.Models.LogEventArgs
                                     {
                                         Message = state.Message,
                                         LogLevel = Microsoft.Extensions.Logging.LogLevel.Warning,
                                     };
-                                    logEventAdapter.LogEvent(logEvent);
+                                    logEventAdapter.LogEvent(urlLogEvent);
                                 }
                             }
 

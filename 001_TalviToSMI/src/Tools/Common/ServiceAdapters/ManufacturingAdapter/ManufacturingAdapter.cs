@@ -25,7 +25,6 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Threading.Tasks;
 using System.Text.Json;
-using TalviTo.SMI.Tools.Common.ServiceAdapters.NVidiaUpdate;
 
 namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 {
@@ -245,7 +244,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                     LogEvent(LogEventType.Information, $"Rebooting computer '{Environment.MachineName}");
                     var command = _manufacturingSettings.RebootSettings.RebootTool;
                     var args = _manufacturingSettings.RebootSettings.RebootToolArgs;
-                    _processMgr.ExecuteShellCommand(command, args,120);
+                    _processMgr.ExecuteShellCommand(command, args, 120000);
                     return;
                 }
                 else
@@ -317,9 +316,8 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                 LogEvent(LogEventType.Information, $"Time sync Step 5: Trigger 'Sync Now'");
                 string command = _manufacturingSettings.DateTimeSettings.DateTimeSyncTool;
                 var args = _manufacturingSettings.DateTimeSettings.DateTimeSyncToolArgs;
-                // The timeout argument is 120, in whatever unit ExecuteShellCommand expects.
-                // Reboot passes the same value.
-                var processResult = await _processMgr.ExecuteShellCommand(command, args, 120);
+                // ExecuteShellCommand takes its timeout in milliseconds: two minutes here, as in Reboot.
+                var processResult = await _processMgr.ExecuteShellCommand(command, args, 120000);
 
                 if (processResult.ExitCode != 0)
                 {

@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Common.LocalAccessManagement
+{
+    public interface ISetupGroupsManagement { }
+}

@@ -1,0 +1,7 @@
+namespace TalviTo.SMI.Common.NetworkManagement
+{
+    public interface INetworkServiceAdapter
+    {
+        Task<UrlCheckResponse> CheckUrlsAsync(string version);
+    }
+}

@@ -1,0 +1,6 @@
+namespace TalviTo.SMI.Common.NetworkManagement
+{
+    public class NetworkManagementSettings
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Common.RegistryAdapter
+{
+    public interface IRegistryAdapter { }
+}

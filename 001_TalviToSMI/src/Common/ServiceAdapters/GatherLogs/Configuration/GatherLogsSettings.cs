@@ -1,0 +1,6 @@
+namespace TalviTo.SMI.Common.ServiceAdapters.GatherLogs.Configuration
+{
+    public class GatherLogsSettings
+    {
+    }
+}

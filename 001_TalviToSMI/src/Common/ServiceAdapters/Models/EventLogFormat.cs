@@ -1,0 +1,7 @@
+namespace TalviTo.SMI.Common.ServiceAdapters.Models
+{
+    public class EventLogFormat
+    {
+        public bool IsBold { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TalviTo.SMI.Common.ServiceAdapters.OnlineInstall.Configuration
+{
+    public class InstallOnlineSettings
+    {
+    }
+}

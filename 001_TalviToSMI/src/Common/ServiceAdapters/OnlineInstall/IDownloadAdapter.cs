@@ -1,0 +1,9 @@
+namespace TalviTo.SMI.Common.ServiceAdapters.OnlineInstall
+{
+    public interface IDownloadAdapter
+    {
+        string Error { get; set; }
+        DownloadEvent DownloadEvent { get; set; }
+
+    }
+}

@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Common.ServiceAdapters.OnlineInstall
+{
+    public interface IMicrosoftUpdatesManagement { }
+}

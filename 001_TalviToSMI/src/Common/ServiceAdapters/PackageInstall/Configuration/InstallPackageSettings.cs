@@ -1,0 +1,6 @@
+namespace TalviTo.SMI.Common.ServiceAdapters.PackageInstall.Configuration
+{
+    public class InstallPackageSettings
+    {
+    }
+}

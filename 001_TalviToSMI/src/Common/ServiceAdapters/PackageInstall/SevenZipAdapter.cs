@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Common.ServiceAdapters.PackageInstall
+{
+    public class SevenZipAdapter : IZipAdapter { }
+}

@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Tools.Common.APIVersion
+{
+    public class CosMxServiceAdapter14 : ICosMxServiceAPIAdapter { }
+}

@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Tools.Common.APIVersion
+{
+    public interface ICosMxServiceAPIAdapter { }
+}

@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Tools.Common.ServiceAdapters.AuthClientAdapter
+{
+    public class AuthClientAdapter : IAuthClientAdapter { }
+}

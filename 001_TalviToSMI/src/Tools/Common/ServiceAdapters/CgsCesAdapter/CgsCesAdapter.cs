@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Tools.Common.ServiceAdapters.CgsCesAdapter
+{
+    public class CgsCesAdapter : ICgsCesAdapter { }
+}

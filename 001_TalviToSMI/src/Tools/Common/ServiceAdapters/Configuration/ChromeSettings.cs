@@ -1,0 +1,6 @@
+namespace TalviTo.SMI.Tools.Common.ServiceAdapters.Configuration
+{
+    public class ChromeSettings
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TalviTo.SMI.Tools.Common.ServiceAdapters.Configuration
+{
+    public enum StartupType
+    {
+        Automatic,
+        Manual,
+        Disabled,
+    }
+}

@@ -1,0 +1,7 @@
+namespace TalviTo.SMI.Tools.Common.ServiceAdapters.WindowsServiceAdapter
+{
+    public class ServiceControl
+    {
+        public ServiceMode Mode { get; set; }
+    }
+}

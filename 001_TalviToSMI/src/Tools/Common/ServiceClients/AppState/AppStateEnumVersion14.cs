@@ -1,0 +1,4 @@
+namespace TalviTo.SMI.Tools.Common.ServiceClients.AppState
+{
+    public class AppStateEnumVersion14 : IAppStateEnumVersion { }
+}
