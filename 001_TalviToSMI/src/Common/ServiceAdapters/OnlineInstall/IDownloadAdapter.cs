@@ -5,5 +5,6 @@ namespace TalviTo.SMI.Common.ServiceAdapters.OnlineInstall
         string Error { get; set; }
         DownloadEvent DownloadEvent { get; set; }
 
+        Task<bool> DownloadFile(string url, string destinationFile);
     }
 }

@@ -1,4 +1,9 @@
 namespace TalviTo.SMI.Common.ServiceAdapters.PackageInstall
 {
-    public interface IZipAdapter { }
+    public interface IZipAdapter
+    {
+        string? ReadEntryText(string zipFile, string entryName);
+
+        int ExtractToDirectory(string zipFile, string directory);
+    }
 }

@@ -1,0 +1,22 @@
+#!/usr/bin/env bash
+# Starts the setup tool on this machine with its own switches passed through, e.g.
+#   ./start.sh --Method Manufacturing
+#   ./start.sh --InstrumentSN 2401A1234 --MachineType Simulator --AtoMxEnvironment Production
+# The stand-ins of stubs/bin come first on PATH; Mono runs the app with MONO_IOMAP=all, inside
+# Xvfb when there is no display. smi_home, smi_local and SMI_STUB_STATE default to folders under
+# ~/CosMx (README: "The instrument on this machine").
+set -euo pipefail
+root=$(cd "$(dirname "$0")" && pwd)
+app="$root/bin/Debug/net48"
+[ -f "$app/CosMxSetupBootstrapper.exe" ] || { echo "Build first: ./test.sh (or stubs/build.sh && dotnet build)" >&2; exit 1; }
+export MONO_IOMAP=all
+export PATH="$root/stubs/bin:$root/.tools:$PATH"
+export smi_home="${smi_home:-$HOME/CosMx/smi_home}"
+export smi_local="${smi_local:-$HOME/CosMx/smi_local}"
+export SMI_STUB_STATE="${SMI_STUB_STATE:-$HOME/CosMx/stub-state}"
+mkdir -p "$smi_home" "$smi_local/config" "$SMI_STUB_STATE"
+cd "$app"
+if [ -z "${DISPLAY:-}" ]; then
+  exec xvfb-run -a mono CosMxSetupBootstrapper.exe "$@"
+fi
+exec mono CosMxSetupBootstrapper.exe "$@"
