@@ -100,7 +100,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.BatchAdapter
                         {
                             while (await reader.ReadAsync())
                             {
-                                running.Add(reader.IsDBNull(0) ? "" : reader.GetString(0));
+                                running.Add(reader.GetString(0));
                             }
                         }
                     }

@@ -6,5 +6,10 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.Configuration
     public class SMIServicesSettings
     {
         public Dictionary<string, SMIWindowsService> Services { get; set; } = new Dictionary<string, SMIWindowsService>();
+        /// <summary>
+        /// Windows names of the hardware driver services that are stopped and deleted before an
+        /// upgrade.
+        /// </summary>
+        public List<string> HardwareDriverServices { get; set; } = new List<string>();
     }
 }

@@ -14,5 +14,10 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.Configuration
         public bool CheckHealth { get; set; }
         public string? BaseUrl { get; set; }
         public string ApiScope { get; set; } = "";
+        /// <summary>
+        /// The service's command line for `sc create binPath=`; empty leaves the service to the
+        /// software's own installer.
+        /// </summary>
+        public string BinaryPath { get; set; } = "";
     }
 }
