@@ -3,8 +3,8 @@
 #   ./start.sh --Method Manufacturing
 #   ./start.sh --InstrumentSN 2401A1234 --MachineType Simulator --AtoMxEnvironment Production
 # The stand-ins of stubs/bin come first on PATH; Mono runs the app with MONO_IOMAP=all, inside
-# Xvfb when there is no display. smi_home, smi_local and SMI_STUB_STATE default to folders under
-# ~/CosMx (README: "The instrument on this machine").
+# Xvfb when there is no display. smi_home, smi_local, SMI_STUB_STATE and SMI_LOGS default to
+# folders under ~/CosMx (README: "The instrument on this machine").
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 app="$root/bin/Debug/net48"
@@ -14,7 +14,12 @@ export PATH="$root/stubs/bin:$root/.tools:$PATH"
 export smi_home="${smi_home:-$HOME/CosMx/smi_home}"
 export smi_local="${smi_local:-$HOME/CosMx/smi_local}"
 export SMI_STUB_STATE="${SMI_STUB_STATE:-$HOME/CosMx/stub-state}"
-mkdir -p "$smi_home" "$smi_local/config" "$SMI_STUB_STATE"
+export SMI_LOGS="${SMI_LOGS:-$HOME/CosMx/logs}"
+mkdir -p "$smi_home" "$smi_local/config" "$SMI_STUB_STATE" "$SMI_LOGS"
+# This machine's setupsettings.json, made once from the repo's template (edit it freely after).
+settings="$smi_local/config/setupsettings.json"
+[ -f "$settings" ] || sed -e "s#@REPO@#$root#g" -e "s#@SMI_HOME@#$smi_home#g" -e "s#@SMI_LOCAL@#$smi_local#g" \
+  -e "s#@STATE@#$SMI_STUB_STATE#g" -e "s#@LOGS@#$SMI_LOGS#g" "$root/setupsettings.local.json" > "$settings"
 cd "$app"
 if [ -z "${DISPLAY:-}" ]; then
   exec xvfb-run -a mono CosMxSetupBootstrapper.exe "$@"

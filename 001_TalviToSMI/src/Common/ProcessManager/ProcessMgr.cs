@@ -11,7 +11,7 @@ namespace TalviTo.SMI.Common.ProcessManager
         /// How long the output streams are given to close once the process has ended; a child the
         /// process left running may hold them open.
         /// </summary>
-        private const int OutputDrainMs = 5000;
+        private const int OutputDrainMs = 2000;
 
         private readonly ILogger<ProcessMgr> _logger;
 
@@ -99,7 +99,7 @@ namespace TalviTo.SMI.Common.ProcessManager
                 string text;
                 lock (output)
                 {
-                    text = output.ToString().TrimEnd();
+                    text = output.ToString().Trim();
                 }
 
                 if (!exited)

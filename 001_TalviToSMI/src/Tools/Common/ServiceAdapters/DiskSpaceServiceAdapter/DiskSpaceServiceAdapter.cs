@@ -26,7 +26,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.DiskSpaceServiceAdapter
                 var driveInfo = new DriveInfo(drive);
                 if (!driveInfo.IsReady || driveInfo.TotalSize <= 0)
                 {
-                    Error = $"Drive {drive} is not ready.";
+                    Error = $"Drive '{drive}' is not ready.";
                     logger.LogError(Error);
                     return true;
                 }
@@ -38,7 +38,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.DiskSpaceServiceAdapter
             }
             catch (Exception ex)
             {
-                Error = $"Failed to read the free space of drive {drive}: {ex.Message}";
+                Error = $"Failed to read the free space of drive '{drive}': {ex.Message}";
                 logger.LogError(ex, Error);
                 return true;
             }

@@ -60,6 +60,11 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.FirmwareUpdateAdapter
             FirmwareUpdateEvent.TriggerEvent(doWorkState);
         }
 
+        private static bool IsHardware(InstrumentSettings instrumentSettings)
+        {
+            return string.Equals(instrumentSettings.MachineType, "Hardware", StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>
         /// True when the instrument settings name a "Hardware" machine; unreadable settings count
         /// as not hardware, with the reason in Error.
@@ -74,12 +79,13 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.FirmwareUpdateAdapter
                 return false;
             }
 
-            return string.Equals(instrumentSettings.MachineType, "Hardware", StringComparison.OrdinalIgnoreCase);
+            return IsHardware(instrumentSettings);
         }
 
         /// <summary>
         /// Returns true on a Simulator, when the tool ran with exit code zero or is absent, and false
-        /// on a nonzero exit code or any exception; the end message is always raised.
+        /// on unreadable instrument settings, a nonzero exit code or any exception; the end message
+        /// is always raised.
         /// </summary>
         public async Task<bool> UpdateControlBoardFirmware()
         {
@@ -87,7 +93,14 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.FirmwareUpdateAdapter
 
             try
             {
-                if (!IsHardwareEnvironment())
+                var instrumentSettings = instrumentSettingsManagement.Read();
+                if (instrumentSettings == null)
+                {
+                    LogEvent(LogEventType.Error, $"Failed to read the machine type. {instrumentSettingsManagement.Error}");
+                    return false;
+                }
+
+                if (!IsHardware(instrumentSettings))
                 {
                     LogEvent(LogEventType.Information, "Skipping control board firmware update on a Simulator");
                     return true;

@@ -115,6 +115,14 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.WindowsServiceAdapter
             return true;
         }
 
+        /// <summary>
+        /// One quoted command-line argument; inner quotes are escaped as \".
+        /// </summary>
+        private static string Quote(string value)
+        {
+            return "\"" + (value ?? "").Replace("\"", "\\\"") + "\"";
+        }
+
         private static string ToScStartType(StartupType startupType)
         {
             switch (startupType)
@@ -329,8 +337,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.WindowsServiceAdapter
                         return false;
                     }
                 }
-                var binPath = service.BinaryPath.Replace("\"", "\\\"");
-                var create = RunTool(ScTool, $"create \"{name}\" binPath= \"{binPath}\" start= {ToScStartType(service.StartupType)}");
+                var create = RunTool(ScTool, $"create \"{name}\" binPath= {Quote(service.BinaryPath)} start= {ToScStartType(service.StartupType)}");
                 if (create.ExitCode != 0)
                 {
                     LogEvent(LogEventType.Error, $"Unable to create service {name}. {create.Output}");
@@ -358,10 +365,10 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.WindowsServiceAdapter
         /// </summary>
         public bool SetFirewallRule(string application, string name, string action, string args)
         {
-            var netshArgs = $"advfirewall firewall {action} rule name=\"{name}\"";
+            var netshArgs = $"advfirewall firewall {action} rule name={Quote(name)}";
             if (!string.IsNullOrEmpty(application))
             {
-                netshArgs += $" program=\"{application}\"";
+                netshArgs += $" program={Quote(application)}";
             }
             if (!string.IsNullOrEmpty(args))
             {
