@@ -226,9 +226,9 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                 }
             }
 
-            // GetCommandLineArgs includes the executable path as its first element. The
-            // command-line provider skips entries it cannot read as key/value pairs.
-            builder.AddCommandLine(System.Environment.GetCommandLineArgs());
+            // GetCommandLineArgs includes the executable path as its first element, which is
+            // left out: a path starting with '/' would be read as a switch taking the next value.
+            builder.AddCommandLine(System.Environment.GetCommandLineArgs().Skip(1).ToArray());
 
             Configuration = builder.Build();
 
