@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.Configuration;
@@ -96,10 +97,50 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             }));
         }
 
+        /// <summary>
+        /// Runs a stand-in tool of stubs/bin (sc.exe, netsh.exe, ...) and returns its output.
+        /// </summary>
+        public static string Tool(string tool, string args)
+        {
+            var start = new ProcessStartInfo(tool, args) { UseShellExecute = false, RedirectStandardOutput = true };
+            using var process = Process.Start(start)!;
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
+        }
+
+        /// <summary>
+        /// Registers an instrument service with the sc.exe stand-in, as the factory setup does, and
+        /// optionally starts it.
+        /// </summary>
+        public void AddService(string name, int port, bool start = true, string state = "Idle")
+        {
+            WriteServiceState(name, state);
+            Tool("sc.exe", $"create TalviTo.SMI.Services.{name} binPath= \"mono {RepoRoot}/stubs/out/InstrumentService.exe --name {name} --url http://127.0.0.1:{port}/\" start= auto");
+            if (start)
+            {
+                Tool("sc.exe", $"start TalviTo.SMI.Services.{name}");
+            }
+        }
+
+        public void WriteServiceState(string name, string state, string environment = "Production")
+        {
+            Directory.CreateDirectory(Path.Combine(State, "services"));
+            File.WriteAllText(Path.Combine(State, "services", name + ".json"), $"{{\"state\":\"{state}\",\"environment\":\"{environment}\"}}");
+        }
+
         public void Dispose()
         {
             Host?.Dispose();
             Serilog.Log.CloseAndFlush();
+            string scm = Path.Combine(State, "scm");
+            if (Directory.Exists(scm))
+            {
+                foreach (string service in Directory.GetDirectories(scm))
+                {
+                    Tool("sc.exe", "stop " + Path.GetFileName(service));
+                }
+            }
         }
 
         private static void Merge(JsonObject target, JsonObject source)
