@@ -15,7 +15,9 @@ export smi_home="${smi_home:-$HOME/CosMx/smi_home}"
 export smi_local="${smi_local:-$HOME/CosMx/smi_local}"
 export SMI_STUB_STATE="${SMI_STUB_STATE:-$HOME/CosMx/stub-state}"
 export SMI_LOGS="${SMI_LOGS:-$HOME/CosMx/logs}"
-mkdir -p "$smi_home" "$smi_local/config" "$SMI_STUB_STATE" "$SMI_LOGS"
+mkdir -p "$smi_home" "$smi_local/Config" "$SMI_STUB_STATE" "$SMI_LOGS"
+# Program reads config/setupsettings.json and the adapters Config/...: one folder on Windows.
+[ -e "$smi_local/config" ] || ln -s Config "$smi_local/config"
 # This machine's setupsettings.json, made once from the repo's template (edit it freely after).
 settings="$smi_local/config/setupsettings.json"
 [ -f "$settings" ] || sed -e "s#@REPO@#$root#g" -e "s#@SMI_HOME@#$smi_home#g" -e "s#@SMI_LOCAL@#$smi_local#g" \

@@ -22,7 +22,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
         public string Root { get; }
         public string SmiHome => Path.Combine(Root, "smi_home");
         public string SmiLocal => Path.Combine(Root, "smi_local");
-        public string Config => Path.Combine(SmiLocal, "config");
+        public string Config => Path.Combine(SmiLocal, "Config");
         public string State => Path.Combine(Root, "state");
         public string Logs => Path.Combine(Root, "logs");
         public IHost? Host { get; private set; }
@@ -36,6 +36,9 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             {
                 Directory.CreateDirectory(folder);
             }
+            // Program reads config/setupsettings.json, the adapters Config/...: one folder on
+            // Windows, so one folder here too.
+            Tool("ln", $"-s Config \"{Path.Combine(SmiLocal, "config")}\"");
             System.Environment.SetEnvironmentVariable("smi_home", SmiHome);
             System.Environment.SetEnvironmentVariable("smi_local", SmiLocal);
             System.Environment.SetEnvironmentVariable("SMI_STUB_STATE", State);
@@ -120,6 +123,17 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             if (start)
             {
                 Tool("sc.exe", $"start TalviTo.SMI.Services.{name}");
+                using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(2) };
+                var watch = Stopwatch.StartNew();
+                while (watch.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    try
+                    {
+                        if (client.GetAsync($"http://127.0.0.1:{port}/health").Result.IsSuccessStatusCode) return;
+                    }
+                    catch (AggregateException) { }
+                    Thread.Sleep(200);
+                }
             }
         }
 

@@ -17,6 +17,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
         {
             thread = new Thread(() =>
             {
+                TakeWorkerCallbacks();
                 Form = createForm();
                 Form.Shown += (s, e) => shown.Set();
                 Application.Run(Form);
@@ -29,6 +30,23 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
         }
 
         public bool Closed => !thread.IsAlive;
+
+        /// <summary>
+        /// Mono's WindowsFormsSynchronizationContext sends every BackgroundWorker callback to one
+        /// control made by the first thread that used it; the program makes it on the thread that
+        /// runs its window (ApplicationConfiguration). A test's window runs on a thread of its
+        /// own, so that control is made again here, on the calling thread.
+        /// </summary>
+        public static void TakeWorkerCallbacks()
+        {
+            var invokeControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            if (invokeControl != null)
+            {
+                var control = new Control();
+                control.CreateControl();
+                invokeControl.SetValue(null, control);
+            }
+        }
 
         public T Do<T>(Func<T> action) => (T)Form.Invoke(action);
 

@@ -441,9 +441,10 @@ namespace TalviTo.SMI.Install.Bootstrapper.ServiceAdapters
                 if (postInstallSettings.ApplyTrayScanAreaConfigurationFile)
                 {
 
-                    // The configuration file is looked up beside the entry executable, joined with
-                    // a Windows backslash separator.
-                    var trayScanAreaConfigurationFile = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)
+                    // The configuration file is looked up beside the entry executable (the
+                    // application's base folder; a host without an entry assembly, such as a test
+                    // runner, has none), joined with a Windows backslash separator.
+                    var trayScanAreaConfigurationFile = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)
                                                         + "\\"
                                                         + localConfigDependencySettings.TrayScanAreaConfigurationFile;
                     if (!await _localConfigAdapter.HandleTrayScanAreaConfigurationFile(trayScanAreaConfigurationFile))

@@ -17,6 +17,11 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             {
                 graphics.MeasureString("CosMx", Control.DefaultFont);
             }
+            // Mono's WindowsFormsSynchronizationContext sends every post (BackgroundWorker
+            // completions and progress) to one control, made on the thread that first uses the
+            // class: made here, that is this thread, which runs the main window, rather than the
+            // splash screen's thread, whose message loop ends before the workers report.
+            _ = WindowsFormsSynchronizationContext.AutoInstall;
         }
     }
 }

@@ -770,6 +770,10 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                             {
                                 LogEvent(LogEventType.Error,_windowsServiceAdapter.Error);
                             }
+                            else
+                            {
+                                result = true;
+                            }
                         }
                     }
                     else

@@ -131,7 +131,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.Models
                 return true;
             }
 
-            Error = $"The upgrade path from {currentVersion} to {targetVersion} is not supported.";
+            Error = $"The upgrade path from {currentVersion} to {targetVersion} is not supported: the target version must be newer than the installed version.";
             return false;
         }
     }
