@@ -75,11 +75,6 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             return instrument;
         }
 
-        /// <summary>
-        /// Shows the host's MainForm. Mono's WindowsFormsSynchronizationContext posts every
-        /// worker completion to one control made by the process's first UI thread; each test's
-        /// form has a thread of its own, so that control is made again on it.
-        /// </summary>
         private static Ui Open(TestInstrument instrument)
         {
             instrument.BuildHost();
