@@ -22,6 +22,12 @@ mkdir -p "$smi_home" "$smi_local/Config" "$SMI_STUB_STATE" "$SMI_LOGS"
 settings="$smi_local/config/setupsettings.json"
 [ -f "$settings" ] || sed -e "s#@REPO@#$root#g" -e "s#@SMI_HOME@#$smi_home#g" -e "s#@SMI_LOCAL@#$smi_local#g" \
   -e "s#@STATE@#$SMI_STUB_STATE#g" -e "s#@LOGS@#$SMI_LOGS#g" "$root/setupsettings.local.json" > "$settings"
+# What Windows itself has on an instrument PC: the time service and the graphics driver's service
+# in the service control manager stand-in, and the time service's registry keys in Mono's registry.
+[ -d "$SMI_STUB_STATE/scm/w32time" ] || sc.exe create w32time binPath= "sleep 2147483647" start= demand > /dev/null
+[ -d "$SMI_STUB_STATE/scm/NVDisplay.ContainerLocalSystem" ] || sc.exe create NVDisplay.ContainerLocalSystem binPath= "sleep 2147483647" start= auto > /dev/null
+registry="${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine/system/currentcontrolset/services/w32time/timeproviders/ntpclient"
+mkdir -p "$registry" 2> /dev/null || echo "Cannot create $registry: the factory setup's date and time step will fail" >&2
 cd "$app"
 if [ -z "${DISPLAY:-}" ]; then
   exec xvfb-run -a mono CosMxSetupBootstrapper.exe "$@"
