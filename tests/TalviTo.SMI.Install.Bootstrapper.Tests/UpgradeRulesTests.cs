@@ -167,7 +167,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             }
             finally
             {
-                server.Kill();
+                if (!server.HasExited) server.Kill();
             }
         }
     }

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Drawing;
 using System.IO.Compression;
-using System.Net;
 using System.Text.Json.Nodes;
 using Microsoft.Data.Sqlite;
 using TalviTo.SMI.Tools.Install.Bootstrapper;
@@ -213,23 +212,10 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             }
             var server = Process.Start(new ProcessStartInfo("mono",
                 $"\"{TestInstrument.RepoRoot}/stubs/out/InstrumentService.exe\" --name SetupServer --url http://127.0.0.1:8300/ --root \"{instrument.Root}/server\"")
-                { UseShellExecute = false })!;
-            WaitUntil(() => Fetch("http://127.0.0.1:8300/CosMx/latest.json") != null, "the setup server");
-            Assert.False(server.HasExited, "the setup server did not start: 127.0.0.1:8300 is taken");
+                { UseShellExecute = false, RedirectStandardOutput = true })!;
+            // It says so once it listens; it ends when the port is taken.
+            Assert.StartsWith("SetupServer: listening", server.StandardOutput.ReadLine());
             return server;
-        }
-
-        private static string? Fetch(string url)
-        {
-            try
-            {
-                using var client = new WebClient();
-                return client.DownloadString(url);
-            }
-            catch (WebException)
-            {
-                return null;
-            }
         }
 
         private static void Exec(string file, string args)
@@ -370,7 +356,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             }
             finally
             {
-                server.Kill();
+                if (!server.HasExited) server.Kill();
             }
         }
     }
