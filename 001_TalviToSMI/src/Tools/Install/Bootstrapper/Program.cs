@@ -115,8 +115,10 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
 
                 // Exit is called off the UI thread after the forms close. This ends the process
                 // even while the splash screen thread is still running its own message loop.
+                // The host is disposed first: its console lifetime holds process exit until then.
                 await Task.Run(() =>
                 {
+                    host.Dispose();
                     System.Environment.Exit(0);
                 });
             }
