@@ -108,16 +108,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ChromePathFinderAdapter
 
                 // Mono names a process by its executable's full path, so only its file name is
                 // compared.
-                if (string.Equals(Path.GetFileNameWithoutExtension(process.ProcessName), settings.ProcessName, StringComparison.OrdinalIgnoreCase))
-                {
-                    return true;
-                }
-
-                // Mono names a process started from a script after the script's interpreter; on
-                // Linux the kernel's comm holds the script's own file name (chrome.exe).
-                string comm = $"/proc/{process.Id}/comm";
-                return File.Exists(comm)
-                    && string.Equals(Path.GetFileNameWithoutExtension(File.ReadAllText(comm).Trim()), settings.ProcessName, StringComparison.OrdinalIgnoreCase);
+                return string.Equals(Path.GetFileNameWithoutExtension(process.ProcessName), settings.ProcessName, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {
