@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using TalviTo.SMI.Common.ServiceAdapters.Models;
 using TalviTo.SMI.Install.Bootstrapper.ServiceAdapters;
+using TalviTo.SMI.Tools.Common.ServiceAdapters.ChromePathFinderAdapter;
 using TalviTo.SMI.Tools.Common.ServiceAdapters.WindowsServiceAdapter;
 
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
@@ -131,6 +132,19 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             Assert.All(Run.Services.Where(s => s.Name != "Telemetry"), s => Assert.False(Run.Running("TalviTo.SMI.Services." + s.Name)));
             Assert.True(Run.Running(Run.Postgres), "Postgres (StopOrder -1) was stopped");
             Assert.Contains("1060", TestInstrument.Tool("sc.exe", "query TalviTo.SMI.Drivers.Stage"));
+        }
+
+        [Fact]
+        public void CloseChromeEndsTheBrowserThatAnEarlierRunLeftOpen()
+        {
+            using var instrument = new TestInstrument();
+            instrument.BuildHost();
+            // Through a shell that exits at once: not this process's child, as an earlier run's browser is.
+            TestInstrument.Tool("sh", "-c \"chrome.exe http://127.0.0.1:5801/ > /dev/null &\"");
+            Run.WaitUntil(() => Run.State(instrument, "chrome/opened") != "", "the browser to start");
+            var chrome = instrument.Get<IChromePathFinderAdapter>();
+
+            Assert.True(chrome.CloseChrome(false).GetAwaiter().GetResult(), chrome.Error);
         }
 
         [Theory]

@@ -167,7 +167,17 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ChromePathFinderAdapter
                         }
                     }
 
+                    // A browser that is not this process's child can stay listed a moment after it
+                    // ended (under Mono WaitForExit does not wait for it): it gets CloseTimeoutMs.
                     var remaining = GetChromeProcesses();
+                    var endWatch = Stopwatch.StartNew();
+                    while (remaining.Count > 0 && endWatch.ElapsedMilliseconds < CloseTimeoutMs)
+                    {
+                        remaining.ForEach(p => p.Dispose());
+                        Thread.Sleep(100);
+                        remaining = GetChromeProcesses();
+                    }
+
                     int count = remaining.Count;
                     remaining.ForEach(p => p.Dispose());
                     if (count > 0)
