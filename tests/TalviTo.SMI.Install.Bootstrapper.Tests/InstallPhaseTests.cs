@@ -90,6 +90,10 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
                 Assert.Contains("1.3.0.0", Run.Installed(instrument));
                 Assert.Equal("disabled", Run.State(instrument, "splunk/forwarder").Trim());
                 Assert.Equal("http://127.0.0.1:5801/", Run.State(instrument, "chrome/opened").Trim());
+                // The run waits for the package check that the window started.
+                Serilog.Log.CloseAndFlush();
+                string log = instrument.ReadLog();
+                Assert.True(log.IndexOf("Upgrade compatibility check passed") is int check and >= 0 && check < log.IndexOf("User started upgrade"), "the upgrade started before the check ended");
             }
             finally
             {

@@ -90,17 +90,19 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             Assert.Contains("Splunk control script does not exist. /nonexistent/SplunkControl.ps1", result.FailureReason);
         }
 
-        [Fact]
-        public void StartCosMxStartsEveryServiceThenFailsOnABusyHardwareService()
+        [Theory]
+        [InlineData("Hardware")]
+        [InlineData("Application")]
+        public void StartCosMxStartsEveryServiceThenFailsOnABusyService(string busy)
         {
             using var instrument = Instrument("Hardware", "");
             Run.AddServices(instrument, start: false);
-            instrument.WriteServiceState("Hardware", "Busy");
+            instrument.WriteServiceState(busy, "Busy");
 
             var result = Adapter(instrument).StartCosMx().GetAwaiter().GetResult();
 
             Assert.False(result.Result);
-            Assert.Contains("Hardware service is not idle. Current state: Busy", result.FailureReason);
+            Assert.Contains($"{busy} service is not idle. Current state: Busy", result.FailureReason);
             Assert.True(Run.Running(Run.Postgres));
             Assert.All(Run.Services, s => Assert.True(Run.Running("TalviTo.SMI.Services." + s.Name), s.Name + " is not running"));
         }

@@ -280,6 +280,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
 
             var events = FactoryPc.Events(ui);
             Assert.Contains("Error|FailingPostgreSQLControl.ps1: PostgreSQL installer failed: disk full", events);
+            Assert.Contains(events, l => l.StartsWith("Error|Base installation process failed: ") && l.Contains("Installing PostgreSQL"));
             Assert.Contains("Information|End Progress Install", events);
             Assert.DoesNotContain(events, l => l.Contains("Begin Splunk Install") || l.Contains("Base installation success") || l.Contains("Begin Reboot"));
             Assert.True(FactoryPc.ControlsBack(ui));

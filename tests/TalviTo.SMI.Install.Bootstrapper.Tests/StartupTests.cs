@@ -85,6 +85,9 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
             instrument.AddService("Identity", 5101, state: "Idle");
             var (run, form) = Start<MainForm>(instrument, "RunBootstrapperApplication", instrument.BuildHost());
 
+            // The window runs on the STA thread that started the program, which Main is.
+            Assert.Equal(ApartmentState.STA, form.Invoke(new Func<ApartmentState>(() => Thread.CurrentThread.GetApartmentState())));
+            Assert.NotEmpty(typeof(MainForm).Assembly.EntryPoint!.GetCustomAttributes(typeof(STAThreadAttribute), false));
             AssertShows("1.2.0.0", form, "labelVersionValue");
             AssertShows("Production", form, "labelEnvironmentValue");
             AssertShows(System.Environment.MachineName, form, "labelComputerNameValue");

@@ -203,6 +203,26 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
         }
 
         [Fact]
+        public void PathChangedDuringACheckIsCheckedWhenItEnds()
+        {
+            using var instrument = Instrument("1.2.0.0");
+            LocalAccess(instrument);
+            string valid = Package("1.3.0.0", Path.Combine(instrument.Root, "CosMx-1.3.0.0.zip"));
+            string invalid = Path.Combine(instrument.Root, "CosMx-1.4.0.0.zip");
+            File.WriteAllText(invalid, "not a package");
+            using var ui = Open(instrument);
+
+            ui.Do(() =>
+            {
+                ui.Control<TextBox>("textBoxLocalPath").Text = valid;
+                ui.Control<TextBox>("textBoxLocalPath").Text = invalid;
+            });
+            WaitForCheck(ui, "The selected file is not a valid update package.");
+            Assert.False(Enabled(ui, "buttonStartInstall"));
+            Assert.Equal("", ui.Text("textBoxLocalPath"));
+        }
+
+        [Fact]
         public void LocalUpdatePathOpensInLocalModeAndIsChecked()
         {
             using var instrument = Instrument("1.2.0.0");

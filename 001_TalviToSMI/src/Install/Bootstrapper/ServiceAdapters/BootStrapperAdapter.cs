@@ -567,15 +567,15 @@ namespace TalviTo.SMI.Install.Bootstrapper.ServiceAdapters
 
                         // don't start SMI GUI; this will be handled by a Gemini action
                         // only ensure that the AtoMx backend is running now
-                        result.Result = _stateServiceAdapter.EnsureServiceIdle(_adsService).Result;
-                        if (!result.Result)
+                        if (!_stateServiceAdapter.EnsureServiceIdle(_adsService).Result)
                         {
+                            result.Result = false;
                             TriggerEvent(_stateServiceAdapter.Error, LogEventType.Error);
                             result.FailureReason = _stateServiceAdapter.Error;
                         }
-                        result.Result = _stateServiceAdapter.EnsureServiceIdle(_hdsService).Result;
-                        if (!result.Result)
+                        if (!_stateServiceAdapter.EnsureServiceIdle(_hdsService).Result)
                         {
+                            result.Result = false;
                             TriggerEvent(_stateServiceAdapter.Error, LogEventType.Error);
                             result.FailureReason = _stateServiceAdapter.Error;
                         }

@@ -37,6 +37,8 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         string _configurationType = "AtoMx";
         bool _networkError;
         bool _isCleanInstall;
+        bool _quietUpgradePending;
+        bool _localPathChanged;
 
         private readonly TalviTo.SMI.Install.Bootstrapper.ServiceAdapters.ILogEventAdapter logEventAdapter;
         private readonly TalviTo.SMI.Install.Bootstrapper.ServiceAdapters.IBootStrapperAdapter bootStrapperAdapter;
@@ -444,7 +446,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                 }
                 else
                 {
-                    InitializeProgressBars();
+                    ResetProgressBars();
                 }
 
                 InitializeProgressLabelErrors();
@@ -639,12 +641,16 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
 
         private void Mainform_Shown(object sender, System.EventArgs e)
         {
-            // In quiet mode the upgrade starts as soon as the form is shown, with controls
-            // disabled so it cannot be started twice.
+            // In quiet mode the upgrade starts as soon as the form is shown, or when the version
+            // check that is running completes, with controls disabled so it cannot be started twice.
             if (rootSettings.Quiet)
             {
                 this.EnableControls(false);
-                this.StartBackgroundWorkers();
+                _quietUpgradePending = backgroundWorkerVersionCheck.IsBusy;
+                if (!_quietUpgradePending)
+                {
+                    this.StartBackgroundWorkers();
+                }
             }
         }
 
@@ -712,7 +718,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
 
         private void buttonBrowse_Click(object sender, EventArgs e)
         {
-            var openFileDialog = CreateOpenFileDialog();
+            using var openFileDialog = CreateOpenFileDialog();
             string zipFile = null;
             // The file dialog runs on its own STA thread because common dialogs need a
             // single-threaded apartment. Join blocks the UI thread until the dialog closes, so
@@ -734,7 +740,8 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         private void textBoxLocalPath_TextChanged(object sender, EventArgs e)
         {
             // An empty path disables the start button. A non-empty one starts a local package
-            // check unless a check is already running.
+            // check; a path changed while a check runs is checked when that check completes.
+            _localPathChanged = backgroundWorkerVersionCheck.IsBusy;
             if (textBoxLocalPath.Text.Length > 0)
             {
                 if (string.IsNullOrEmpty(textBoxLocalPath.Text))
@@ -750,8 +757,6 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                         LocalPackageFile = textBoxLocalPath.Text,
                     };
 
-                    // If a check is already running the new path is not checked, and the start
-                    // button keeps whatever state that check leaves.
                     if (!backgroundWorkerVersionCheck.IsBusy)
                     {
                         backgroundWorkerVersionCheck.RunWorkerAsync(updateVersionCheck);
@@ -1241,6 +1246,9 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             localConfigAdapter.LocalConfigDependencyEvent.EventOccurred -= HandleEvent;
             windowsServiceAdapter.ToggleServicesEvent.EventOccurred -= HandleEvent;
             installPackageAdapter.InstallPackageEvent.EventOccurred -= HandleEvent;
+            batchAdapter.BatchEvent.EventOccurred -= HandleEvent;
+            installOnlineAdapter.InstallOnlineEvent.EventOccurred -= HandleEvent;
+            downloadAdapter.DownloadEvent.EventOccurred -= HandleEvent;
             firmwareUpdateAdapter.FirmwareUpdateEvent.EventOccurred -= HandleEvent;
             nvidiaUpdateAdapter.NVidiaUpdateEvent.EventOccurred -= HandleEvent;
         }
@@ -1466,6 +1474,13 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             // disables the start button again if the check failed.
             EnableControls(true);
 
+            // The path changed while the check ran: its result is stale, the new path is checked.
+            if (_localPathChanged)
+            {
+                textBoxLocalPath_TextChanged(textBoxLocalPath, EventArgs.Empty);
+                return;
+            }
+
             var state = (TalviTo.SMI.Common.ServiceAdapters.Models.DoWorkState)e.Result;
             if (state is null)
             {
@@ -1502,6 +1517,13 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             // is written on the worker thread.
             labelVersionLatestValue.BeginInvoke(new MethodInvoker(() => labelVersionLatestValue.Text = _versionLatest));
             CanStartUpgrade(state);
+
+            if (_quietUpgradePending)
+            {
+                _quietUpgradePending = false;
+                EnableControls(false);
+                StartBackgroundWorkers();
+            }
         }
     }
 }

@@ -153,7 +153,6 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             Resize += new EventHandler(ManufacturingForm_Resize);
             VisibleChanged += new EventHandler(ManufacturingForm_VisibleChanged);
             Load += new EventHandler(ManufacturingForm_Load);
-            FormClosing += new FormClosingEventHandler(ManufacturingForm_FormClosing);
 
             // Set form icon
             Icon = new Icon(_manufacturingSettings.AssetPaths.IconPathFile);
@@ -649,7 +648,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             string? upgFile = null;
 
             // dialog must run in its on thread. The win forms dialog must be run in a STA
-            var openFileDialog = CreateOpenFileDialog();
+            using var openFileDialog = CreateOpenFileDialog();
             // The dialog runs on its own thread because it must run in an STA. Join blocks the UI
             // thread until the operator closes it, so upgFile is read only after the thread has
             // written it.
@@ -1067,6 +1066,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                         // simulated branch result.Result keeps the true left by the last step, so
                         // success is reported after the countdown.
                         result.Result = _firmwareUpdateAdapter.UpdateControlBoardFirmware().GetAwaiter().GetResult();
+                        result.Error = _firmwareUpdateAdapter.Error;
                     }
                     else
                     {
@@ -1104,8 +1104,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             EnableControls(true);
             DisableCloseButton(false);
 
-            // A failure result that is not an exception (Result false) logs neither success nor
-            // its Error here; only the closing lines below are written.
+            // A failure result that is not an exception (Result false) logs its Error.
             if (e.Result is Exception exception)
             {
                 AddLogEntry($"Base installation process failed: {exception.Message}", LogLevel.Error);
@@ -1118,6 +1117,10 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                 // until it returns. It runs only when every step succeeded, never after an
                 // exception or a failed step.
                 _manufacturingAdapter.Reboot().GetAwaiter().GetResult();
+            }
+            else if (e.Result is PacakgeValidationResult failedResult)
+            {
+                AddLogEntry($"Base installation process failed: {failedResult.Error}", LogLevel.Error);
             }
 
             var logFormat = new EventLogFormat { IsBold = true };

@@ -63,11 +63,11 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         private static SplashScreenControl? splashScreen;
 
         /// <summary>
-        /// Windows Forms needs an STA thread. The await calls in Main can resume on a thread-pool
-        /// thread, because no synchronization context exists until a form runs.
+        /// Windows Forms needs an STA thread: Main waits for its tasks on that thread, and the
+        /// forms run on it.
         /// </summary>
         [STAThread]
-        static async Task Main(string[] args)
+        static void Main(string[] args)
         {
             // Must run first. It sets Log.Logger, and every later log call and the AddSerilog
             // registration in CreateHost use that logger.
@@ -89,7 +89,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                 {
                     // A parse failure is logged and startup goes on with methodType left at None,
                     // so bad arguments fall through to the normal bootstrapper path.
-                    cmdLine = await host.Services.GetService<ICmdLineAdapter>()!.Parse(args);
+                    cmdLine = host.Services.GetService<ICmdLineAdapter>()!.Parse(args).GetAwaiter().GetResult();
                     if (cmdLine != null)
                     {
                         // The TryParse result is ignored on purpose. An unknown or missing Method
@@ -106,21 +106,21 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                 // ManufacturingForm straight away.
                 if (methodType == BootstrapperMethodTypes.Manufacturing)
                 {
-                    await RunApplication(host, methodType);
+                    RunApplication(host, methodType).GetAwaiter().GetResult();
                 }
                 else
                 {
-                    await RunBootstrapperApplication(host);
+                    RunBootstrapperApplication(host).GetAwaiter().GetResult();
                 }
 
                 // Exit is called off the UI thread after the forms close. This ends the process
                 // even while the splash screen thread is still running its own message loop.
                 // The host is disposed first: its console lifetime holds process exit until then.
-                await Task.Run(() =>
+                Task.Run(() =>
                 {
                     host.Dispose();
                     System.Environment.Exit(0);
-                });
+                }).GetAwaiter().GetResult();
             }
             finally
             {
@@ -560,11 +560,12 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         private static async Task RunApplication(IHost host, BootstrapperMethodTypes methodType = BootstrapperMethodTypes.None)
         {
             Thread newWindowThread = new Thread(new ThreadStart(ShowSplashScreen));
+            newWindowThread.SetApartmentState(ApartmentState.STA);
             newWindowThread.Start();
 
             // The host is started before the form is resolved, so hosted services are running by
-            // the time the UI appears.
-            await host.StartAsync();
+            // the time the UI appears. It is waited for here, so the form runs on this thread.
+            host.StartAsync().GetAwaiter().GetResult();
 
             var lifetime = host.Services.GetRequiredService<IHostApplicationLifetime>();
 
@@ -593,7 +594,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         }
 
         /// <summary>
-        /// The new thread has no STA apartment set before it starts. It runs the splash form's
+        /// The new thread is set to an STA apartment before it starts. It runs the splash form's
         /// message loop until that form is closed.
         /// </summary>
         private static void ShowSplashScreen()

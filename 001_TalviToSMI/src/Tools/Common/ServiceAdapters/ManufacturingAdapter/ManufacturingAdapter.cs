@@ -352,9 +352,10 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
             var eventlogFormat = new EventLogFormat {IsBold =true };
             LogEvent(LogEventType.Information, "Begin Configure Disk", eventlogFormat);
 
+            string? scriptPath = null;
             try
             {
-                string scriptPath = Path.GetTempFileName();
+                scriptPath = Path.GetTempFileName();
                 LogEvent(LogEventType.Information, $"Create {_manufacturingSettings.DiskSettings.DiskTool} temporary file");
                 // The diskpart-style script is written to a temp file because the tool reads its
                 // commands from a file. Its path is then passed in through DiskToolArgs.
@@ -392,10 +393,6 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                 {
                     LogEvent(LogEventType.Warning, $"Simulate: Configuring disk {_manufacturingSettings.DiskSettings.DiskNumber}");
                 }
-                LogEvent(LogEventType.Information, $"Delete {_manufacturingSettings.DiskSettings.DiskTool} temporary file");
-                if (File.Exists(scriptPath))
-                    File.Delete(scriptPath);
-
                 return true;
             }
             catch (Exception ex)
@@ -405,6 +402,9 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
             }
             finally
             {
+                LogEvent(LogEventType.Information, $"Delete {_manufacturingSettings.DiskSettings.DiskTool} temporary file");
+                if (File.Exists(scriptPath))
+                    File.Delete(scriptPath);
                 LogEvent(LogEventType.Information, "End Configure Disk");
             }
         }
@@ -700,7 +700,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                 var atomxCertificates = _atoMxCertificateManagement.Read();
                 if (atomxCertificates == null)
                 {
-                    LogEvent(LogEventType.Error, _atoMxAccessManagement.Error);
+                    LogEvent(LogEventType.Error, _atoMxCertificateManagement.Error);
                     return false;
                 }
                 return true;
@@ -761,8 +761,8 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                     
                     if (!firewallRule.Ignore)
                     {
-                        result = _windowsServiceAdapter.SetFirewallRule(firewallRule.Application, firewallRule.Name, firewallRule.Action, firewallRule.Args);
-                        if (!result)
+                        bool ruleResult = _windowsServiceAdapter.SetFirewallRule(firewallRule.Application, firewallRule.Name, firewallRule.Action, firewallRule.Args);
+                        if (!ruleResult)
                         {
                             // No rule match criteria, ignore, Application does not exist
                             string StrToFind = "No rules match the specified criteria";
@@ -772,9 +772,10 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                             }
                             else
                             {
-                                result = true;
+                                ruleResult = true;
                             }
                         }
+                        result &= ruleResult;
                     }
                     else
                     {
@@ -824,7 +825,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                         string path = Path.GetFullPath(
                             Path.Combine(AppContext.BaseDirectory, shortcut.Target));
 
-                        if (Directory.Exists(shortcut.Target))
+                        if (Directory.Exists(path))
                         {
                             LogEvent(LogEventType.Information,
                                 $"Create desktop shortcut {shortcut.Name} to folder {path}");
