@@ -4,7 +4,7 @@ using TalviTo.SMI.Tools.Install.Bootstrapper;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// Issue 6: the simulated bootstrapper that GeneralSettings.UseFakeBootstrapperAdapter
+    /// The simulated bootstrapper that GeneralSettings.UseFakeBootstrapperAdapter
     /// registers, driven through the main window as the host builds it.
     /// </summary>
     public class FakeBootstrapperTests

@@ -4,7 +4,7 @@ using TalviTo.SMI.Tools.Install.Bootstrapper;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// Issue 5: the install phase that MainForm chains after a successful upgrade (telemetry
+    /// The install phase that MainForm chains after a successful upgrade (telemetry
     /// choice, post-installation, starting the services, the browser, completion) and quiet mode.
     /// </summary>
     public class InstallPhaseTests

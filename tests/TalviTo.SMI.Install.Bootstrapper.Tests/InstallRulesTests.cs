@@ -8,7 +8,7 @@ using TalviTo.SMI.Tools.Common.ServiceAdapters.MigrateAtoMxConnectionAdapter;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// Issue 5: the rules and error paths of the post-installation steps and the service start,
+    /// The rules and error paths of the post-installation steps and the service start,
     /// through the BootStrapperAdapter that the host builds.
     /// </summary>
     public class InstallRulesTests

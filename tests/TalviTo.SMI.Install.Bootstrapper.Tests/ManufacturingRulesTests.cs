@@ -5,7 +5,7 @@ using TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// Issue 7: the rules of the factory setup's steps, through the ManufacturingAdapter the host
+    /// The rules of the factory setup's steps, through the ManufacturingAdapter the host
     /// builds.
     /// </summary>
     public class ManufacturingRulesTests

@@ -8,7 +8,7 @@ using TalviTo.SMI.Tools.Install.Bootstrapper;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// A new instrument PC for the issue 7 tests (the factory setup): what Windows brings before
+    /// A new instrument PC for the factory setup tests: what Windows brings before
     /// the setup runs (the graphics driver's NVDisplay service, the w32time service and its
     /// registry keys), a desktop of its own, and the manufacturing window as the host builds it.
     /// </summary>
@@ -129,7 +129,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
     }
 
     /// <summary>
-    /// Issue 7: the manufacturing window (--Method Manufacturing) from the package check to the
+    /// The manufacturing window (--Method Manufacturing) from the package check to the
     /// reboot, driven through its own controls and workers.
     /// </summary>
     public class ManufacturingTests

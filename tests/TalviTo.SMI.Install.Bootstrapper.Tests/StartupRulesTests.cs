@@ -8,7 +8,7 @@ using TalviTo.SMI.Tools.Common.ServiceAdapters.ChangeSerialNumberAdapter;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// Issue 2: the rules the start rests on.
+    /// The rules the start rests on.
     /// </summary>
     public class StartupRulesTests
     {

@@ -9,7 +9,7 @@ using TalviTo.SMI.Tools.Install.Bootstrapper;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// Issue 2: the program's start with its instrument settings.
+    /// The program's start with its instrument settings.
     /// </summary>
     public class StartupTests
     {

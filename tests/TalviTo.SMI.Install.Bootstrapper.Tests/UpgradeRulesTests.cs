@@ -7,7 +7,7 @@ using TalviTo.SMI.Tools.Common.ServiceAdapters.WindowsServiceAdapter;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// Issue 4: the rules and error paths of the upgrade steps, through the BootStrapperAdapter
+    /// The rules and error paths of the upgrade steps, through the BootStrapperAdapter
     /// that the host builds.
     /// </summary>
     public class UpgradeRulesTests

@@ -8,7 +8,7 @@ using TalviTo.SMI.Tools.Install.Bootstrapper;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// The instrument and main-window run that the issue 4 and 5 tests share: an installed
+    /// The instrument and main-window run that the upgrade and install phase tests share: an installed
     /// instrument made from the sample package, its services under the sc.exe stand-in, and
     /// MainForm as the host builds it.
     /// </summary>
@@ -227,7 +227,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
     }
 
     /// <summary>
-    /// Issue 4: the upgrade phase of "Start Installation" (pre-installation checks, closing the
+    /// The upgrade phase of "Start Installation" (pre-installation checks, closing the
     /// browser, stopping the services, applying the update) through MainForm's worker.
     /// </summary>
     public class UpgradeTests

@@ -44,7 +44,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Tests
     }
 
     /// <summary>
-    /// Issue 3: MainForm's upgrade compatibility check (backgroundWorkerVersionCheck), online and
+    /// MainForm's upgrade compatibility check (backgroundWorkerVersionCheck), online and
     /// from a local package, through the host as Program builds it.
     /// </summary>
     public class VersionCheckTests

@@ -8,7 +8,7 @@ using TalviTo.SMI.Tools.Common.ServiceAdapters.Models;
 namespace TalviTo.SMI.Install.Bootstrapper.Tests
 {
     /// <summary>
-    /// Issue 3: the rules the version check rests on, from the host as Program builds it.
+    /// The rules the version check rests on, from the host as Program builds it.
     /// </summary>
     public class VersionRulesTests
     {
