@@ -15,10 +15,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Controls
         private System.Windows.Forms.Timer _marqueeTimer;
         private int _marqueePosition;
 
-        /// <summary>
-        /// Width in pixels of the moving marquee block, not a percentage of the bar.
-        /// </summary>
-        private int _percentMarqee = 25;
+        private int _marqueeWidth = 25;
 
         /// <summary>
         /// Idle look: a full gray bar with no animation.
@@ -132,7 +129,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.Controls
             {
                 using (Brush marqueeBrush = new SolidBrush(_progressColor))
                 {
-                    g.FillRectangle(marqueeBrush, _marqueePosition, 0, _percentMarqee, Height);
+                    g.FillRectangle(marqueeBrush, _marqueePosition, 0, _marqueeWidth, Height);
                 }
             }
             else

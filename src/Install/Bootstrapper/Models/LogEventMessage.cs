@@ -17,10 +17,10 @@ namespace TalviTo.SMI.Install.Bootstrapper.Models
         /// <summary>
         /// Success and Debug map to LogLevel.None; any unlisted type stays Information.
         /// </summary>
-        public void MapLogLevelType(LogEventType llt)
+        public void MapLogLevelType(LogEventType logEventType)
         {
             Level = LogLevel.Information;
-            switch (llt)
+            switch (logEventType)
             {
                 case LogEventType.Success:
                 case LogEventType.Debug:

@@ -454,21 +454,21 @@ namespace TalviTo.SMI.Install.Bootstrapper.ServiceAdapters
                 }
                 if (postInstallSettings.HealthMonitorOptInOutExecute)
                 {
-                    var optIn = new ProcessResult { Completed = true, ExitCode = 0 };
+                    var telemetryResult = new ProcessResult { Completed = true, ExitCode = 0 };
                     if (enableTelemetry)
                     {
-                        optIn = await _telemetryServiceAdapter.TelemetryOptIn();
+                        telemetryResult = await _telemetryServiceAdapter.TelemetryOptIn();
                     }
                     else
                     {
-                        optIn = await _telemetryServiceAdapter.TelemetryOptOut();
+                        telemetryResult = await _telemetryServiceAdapter.TelemetryOptOut();
                     }
                     // Only ExitCode decides the outcome here. The process Output doubles as the
                     // failure reason.
-                    if (optIn.ExitCode != 0)
+                    if (telemetryResult.ExitCode != 0)
                     {
-                        TriggerEvent(optIn.Output, LogEventType.Error);
-                        return new InstallResult { Result = false, FailureReason = optIn.Output };
+                        TriggerEvent(telemetryResult.Output, LogEventType.Error);
+                        return new InstallResult { Result = false, FailureReason = telemetryResult.Output };
                     }
                 }
 
@@ -639,23 +639,23 @@ namespace TalviTo.SMI.Install.Bootstrapper.ServiceAdapters
                         if (!_isCleanInstall)
                         {
                             // uninstall
-                            string processName = Path.Combine(EnvironmentConstants.SmiHomeDirectory, "scripts", "Invoke-GeminiDeploy.ps1");
+                            string scriptPath = Path.Combine(EnvironmentConstants.SmiHomeDirectory, "scripts", "Invoke-GeminiDeploy.ps1");
                             // The timeouts passed here are 180000 for uninstall and 720000 for
                             // install and start, so those later steps get four times the uninstall
                             // limit.
-                            var processResult = _processMgr.ExecutePowerShellScript(
-                                processName,
+                            var uninstallTask = _processMgr.ExecutePowerShellScript(
+                                scriptPath,
                                 "-action uninstall",
                                 180000, LogOutput);
-                            processResult.Wait();
+                            uninstallTask.Wait();
                             // The uninstall script counts as successful on exit code 0 or 1060.
                             // Any other code fails the result, and the extract, install and start
                             // steps below are then skipped.
-                            if (processResult.Result.ExitCode != 0 &&
-                                processResult.Result.ExitCode != 1060)
+                            if (uninstallTask.Result.ExitCode != 0 &&
+                                uninstallTask.Result.ExitCode != 1060)
                             {
                                 installResult.Result = false;
-                                installResult.FailureReason = processResult.Result.Output;
+                                installResult.FailureReason = uninstallTask.Result.Output;
                             }
                         }
                         // Each package step runs only if every step before it left
@@ -673,31 +673,31 @@ namespace TalviTo.SMI.Install.Bootstrapper.ServiceAdapters
                         if (installResult.Result)
                         {
                             // install package installer
-                            var processName = Path.Combine(EnvironmentConstants.SmiHomeDirectory, "scripts", "Invoke-GeminiDeploy.ps1");
-                            var task2 = _processMgr.ExecutePowerShellScript(processName,
-                                                                            "-action install",
-                                                                            720000, LogOutput);
-                            task2.Wait();
-                            if (task2.Result.ExitCode != 0 &&
-                                task2.Result.ExitCode != 1073)
+                            var scriptPath = Path.Combine(EnvironmentConstants.SmiHomeDirectory, "scripts", "Invoke-GeminiDeploy.ps1");
+                            var installTask = _processMgr.ExecutePowerShellScript(scriptPath,
+                                                                                  "-action install",
+                                                                                  720000, LogOutput);
+                            installTask.Wait();
+                            if (installTask.Result.ExitCode != 0 &&
+                                installTask.Result.ExitCode != 1073)
                             {
                                 installResult.Result = false;
-                                installResult.FailureReason = task2.Result.Output;
+                                installResult.FailureReason = installTask.Result.Output;
                             }
                         }
                         if (installResult.Result)
                         {
                             // start
-                            var processName = Path.Combine(EnvironmentConstants.SmiHomeDirectory, "scripts", "Invoke-GeminiDeploy.ps1");
-                            var task3 = _processMgr.ExecutePowerShellScript(processName,
-                                                                            "-action start",
-                                                                            720000, LogOutput);
-                            task3.Wait();
-                            if (task3.Result.ExitCode != 0 &&
-                                task3.Result.ExitCode != 1073)
+                            var scriptPath = Path.Combine(EnvironmentConstants.SmiHomeDirectory, "scripts", "Invoke-GeminiDeploy.ps1");
+                            var startTask = _processMgr.ExecutePowerShellScript(scriptPath,
+                                                                                "-action start",
+                                                                                720000, LogOutput);
+                            startTask.Wait();
+                            if (startTask.Result.ExitCode != 0 &&
+                                startTask.Result.ExitCode != 1073)
                             {
                                 installResult.Result = false;
-                                installResult.FailureReason = task3.Result.Output;
+                                installResult.FailureReason = startTask.Result.Output;
                             }
                         }
                     }

@@ -28,40 +28,40 @@ namespace TalviTo.SMI.Install.Bootstrapper.ServiceAdapters
         /// </summary>
         public LogEventArgs MapLogEventTypeToArgs(string msg, LogEventType logEventType, Exception? ex = null)
         {
-            LogLevel l = LogLevel.Information;
-            Color c = Color.White;
+            LogLevel logLevel = LogLevel.Information;
+            Color color = Color.White;
 
             switch (logEventType)
             {
                 case LogEventType.Message:
-                    l = LogLevel.Information;
-                    c = Color.White;
+                    logLevel = LogLevel.Information;
+                    color = Color.White;
                     break;
                 case LogEventType.Warning:
-                    l = LogLevel.Warning;
-                    c = Color.Yellow;
+                    logLevel = LogLevel.Warning;
+                    color = Color.Yellow;
                     break;
                 case LogEventType.Error:
-                    l = LogLevel.Error;
-                    c = Color.LightPink;
+                    logLevel = LogLevel.Error;
+                    color = Color.LightPink;
                     break;
                 case LogEventType.Success:
                 case LogEventType.Debug:
-                    l = LogLevel.Information;
-                    c = Color.LightGreen;
+                    logLevel = LogLevel.Information;
+                    color = Color.LightGreen;
                     break;
                 // Any event type not listed falls back to Information on a white row.
                 default:
-                    l = LogLevel.Information;
-                    c = Color.White;
+                    logLevel = LogLevel.Information;
+                    color = Color.White;
                     break;
             }
 
             return new LogEventArgs()
             {
                 Message = msg,
-                Color = c,
-                LogLevel = l,
+                Color = color,
+                LogLevel = logLevel,
                 LogEventType = logEventType,
                 Exception = ex
             };

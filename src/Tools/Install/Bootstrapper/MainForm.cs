@@ -9,7 +9,7 @@ using System.ComponentModel;
 using System.Security.Principal;
 using TalviTo.SMI.Install.Bootstrapper;
 using Microsoft.Extensions.Options;
-using SystemInformation = TalviTo.SMI.Tools.Common.ServiceAdapters.Models.ISystemInformation;
+using ISystemInformation = TalviTo.SMI.Tools.Common.ServiceAdapters.Models.ISystemInformation;
 using Configuration = TalviTo.SMI.Install.Bootstrapper.Configuration; // Configuration; sub-folder for settings
 using ProgressState = TalviTo.SMI.Common.ServiceAdapters.Models.ProgressState;
 using TalviTo.SMI.Common.NetworkManagement;
@@ -28,7 +28,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         Bitmap _pauseMark;
 
         TalviTo.SMI.Common.Settings.InstrumentSettings instrumentSettings;
-        SystemInformation sysInfoService;
+        ISystemInformation sysInfoService;
 
         string _environment;
         string _versionCurrent;
@@ -92,7 +92,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             IOptions<Configuration.GeneralSettings> generalSettings,
             IOptions<Configuration.PreInstallSettings> preInstallSettings,
             IOptions<Configuration.PostInstallSettings> postInstallSettings,
-            SystemInformation sysInfo,
+            ISystemInformation sysInfo,
             TalviTo.SMI.Common.LocalAccessManagement.LocalAccessSettings localAccessSettings,
             Configuration.RootSettings rootSettings)
         {
@@ -1495,10 +1495,10 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                 {
                     // URL-check failure text is split on newlines so each line becomes its own
                     // entry in the event list.
-                    var arrURLCheckError = state.InstallResult.FailureReason.Split('\n');
-                    foreach (var url in arrURLCheckError)
+                    var failureReasonLines = state.InstallResult.FailureReason.Split('\n');
+                    foreach (var line in failureReasonLines)
                     {
-                        logEvent = logEventAdapter.MapLogEventTypeToArgs(url, state.LogEventType);
+                        logEvent = logEventAdapter.MapLogEventTypeToArgs(line, state.LogEventType);
                         logEventAdapter.LogEvent(logEvent, listViewEvents);
                     }
                 }

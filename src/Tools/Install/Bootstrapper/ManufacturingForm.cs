@@ -372,38 +372,38 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             // TableLayoutPanel
             int columnIndex = 0;
             int rowIndex = 0;
-            int columnSplit = 2;
+            int columnSpan = 2;
 
             tableLayoutPanel.Controls.Add(instructionLabel, columnIndex, rowIndex);
-            tableLayoutPanel.SetColumnSpan(instructionLabel, columnSplit);
+            tableLayoutPanel.SetColumnSpan(instructionLabel, columnSpan);
             rowIndex++;
 
             tableLayoutPanel.Controls.Add(hLine, columnIndex, rowIndex);
-            tableLayoutPanel.SetColumnSpan(hLine, columnSplit);
+            tableLayoutPanel.SetColumnSpan(hLine, columnSpan);
             rowIndex++;
 
             tableLayoutPanel.Controls.Add(versionPanel, columnIndex, rowIndex);
-            tableLayoutPanel.SetColumnSpan(versionPanel, 2);
+            tableLayoutPanel.SetColumnSpan(versionPanel, columnSpan);
             rowIndex++;
 
             tableLayoutPanel.Controls.Add(serialLabel, columnIndex, rowIndex);
-            tableLayoutPanel.SetColumnSpan(serialLabel, 2);
+            tableLayoutPanel.SetColumnSpan(serialLabel, columnSpan);
             rowIndex++;
 
             tableLayoutPanel.Controls.Add(serialTextBox, columnIndex, rowIndex);
-            tableLayoutPanel.SetColumnSpan(serialTextBox, 2);
+            tableLayoutPanel.SetColumnSpan(serialTextBox, columnSpan);
             rowIndex++;
 
             tableLayoutPanel.Controls.Add(fileLabel, columnIndex, rowIndex);
-            tableLayoutPanel.SetColumnSpan(fileLabel, 2);
+            tableLayoutPanel.SetColumnSpan(fileLabel, columnSpan);
             rowIndex++;
 
             tableLayoutPanel.Controls.Add(fileInputPanel, columnIndex, rowIndex);
-            tableLayoutPanel.SetColumnSpan(fileInputPanel, 2);
+            tableLayoutPanel.SetColumnSpan(fileInputPanel, columnSpan);
             rowIndex++;
 
             tableLayoutPanel.Controls.Add(submitPanel, columnIndex, rowIndex);
-            tableLayoutPanel.SetColumnSpan(submitPanel, columnSplit);
+            tableLayoutPanel.SetColumnSpan(submitPanel, columnSpan);
 
             // Create a ListView
             listView = new ListView
@@ -443,10 +443,8 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         }
 
         // Sets the close button back to an enable state
-        public void AllowCloseAndCloseForm()
+        public void AllowClose()
         {
-            // The name says close, but only the flag is reset; the form itself is never closed
-            // here.
             _closeAllowed = true;
         }
 
@@ -780,9 +778,9 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             // Null events are ignored. Every event starts as Information, and MapLogLevelType then
             // sets its real level from LogEventType.
             if (eventArgs == null) { return; }
-            var e = new LogEventMessage(eventArgs.Message, LogLevel.Information, eventArgs.EventLogFormat);
-            e.MapLogLevelType(eventArgs.LogEventType);
-            AddLogEntry(e);
+            var logEvent = new LogEventMessage(eventArgs.Message, LogLevel.Information, eventArgs.EventLogFormat);
+            logEvent.MapLogLevelType(eventArgs.LogEventType);
+            AddLogEntry(logEvent);
         }
 
         // Validate Selected File - Do Work
@@ -1152,7 +1150,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         }
 
         // Sets the Selected File Text Box
-        public void SelectedFileTextBox(string filePath)
+        public void SetSelectedFile(string filePath)
         {
             if (selectedFileTextBox.InvokeRequired)
             {
@@ -1180,14 +1178,14 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
             var timeStr = _time.ToString("yyyy-MM-dd HH:mm:ss");
             var iconKey = GetIconKey(level);
 
-            var _level = level.ToString();
+            var levelText = level.ToString();
             // LogLevel.None is used here for success lines, shown in green. It is displayed as
             // Information because None is not a real severity, and EventToLog writes it as
             // Information too.
             if (level == LogLevel.None)
             {
                 // Must be a valid log level
-                _level = LogLevel.Information.ToString();
+                levelText = LogLevel.Information.ToString();
             }
 
             var listViewItem = new ListViewItem(string.Empty)
@@ -1195,7 +1193,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                 ImageKey = iconKey
             };
             listViewItem.SubItems.Add(timeStr);
-            listViewItem.SubItems.Add(_level);
+            listViewItem.SubItems.Add(levelText);
             listViewItem.SubItems.Add(message);
 
             // Colour follows the level passed in, so None stays green even though its label reads

@@ -254,9 +254,9 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                 }
 
             }
-            catch (Exception eX)
+            catch (Exception ex)
             {
-                LogEvent(LogEventType.Error, $"Failed to configure date and time", null, eX);
+                LogEvent(LogEventType.Error, $"Failed to configure date and time", null, ex);
                 return;
             }
             finally
@@ -756,7 +756,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                 bool result = true;
                 // Rules run in ascending Order. Rules with equal Order keep their configuration
                 // order, because OrderBy is stable.
-                foreach (var firewallRule in _manufacturingSettings.FirewallRulesSettings.FirewallRules.Values.OrderBy(order => order.Order))
+                foreach (var firewallRule in _manufacturingSettings.FirewallRulesSettings.FirewallRules.Values.OrderBy(rule => rule.Order))
                 {
                     
                     if (!firewallRule.Ignore)
