@@ -603,8 +603,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.ServiceAdapters
                 string groupStarted = "##[group]";
                 if (data.StartsWith(groupStarted))
                 {
-                    var event_message = data.Substring(groupStarted.Length);
-                    TriggerEvent(event_message ?? "", LogEventType.Information);
+                    TriggerEvent(data.Substring(groupStarted.Length) ?? "", LogEventType.Information);
                 }
                 else
                 {

@@ -482,10 +482,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         /// </summary>
         private string GetInstructionText(TalviTo.SMI.Install.Bootstrapper.Configuration.InstructionType instructionType)
         {
-            var instructions = new TalviTo.SMI.Install.Bootstrapper.Configuration.Instruction();
-            var text = generalSettings.Instructions[instructionType.ToString()].Text;
-
-            return text;
+            return generalSettings.Instructions[instructionType.ToString()].Text;
         }
 
         private void UpdateOptionControls(
@@ -1351,9 +1348,8 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                             {
                                 if (!chkResult.IsReachable)
                                 {
-                                    var msg = $"'{chkResult.Url}': {chkResult.ErrorCategory}.";
                                     state.LogEventType = TalviTo.SMI.Common.ServiceAdapters.Models.LogEventType.Warning;
-                                    state.Message = msg;
+                                    state.Message = $"'{chkResult.Url}': {chkResult.ErrorCategory}.";
                                     bootStrapperAdapter.BootstrapperEvent.TriggerEvent(state);
 
                                     var urlLogEvent = new Tools.Common.ServiceAdapters.Models.LogEventArgs

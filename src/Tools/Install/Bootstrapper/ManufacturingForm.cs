@@ -684,8 +684,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         {
             // Runs on every visibility change, including hiding, so the version and the serial are
             // read again each time.
-            var version = _sysInfoService.GetCosMxVersion();
-            SetCosMxVersion(version);
+            SetCosMxVersion(_sysInfoService.GetCosMxVersion());
 
             // Pre-fills the serial from existing instrument settings. When no settings are read,
             // the box keeps whatever it holds.
@@ -1174,8 +1173,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         // Logs to ListView and File
         public void AddLogEntry(string message, LogLevel level, EventLogFormat? format = null, Exception? ex = null)
         {
-            var _time = DateTime.Now;
-            var timeStr = _time.ToString("yyyy-MM-dd HH:mm:ss");
+            var timeStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             var iconKey = GetIconKey(level);
 
             var levelText = level.ToString();

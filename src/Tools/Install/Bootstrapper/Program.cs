@@ -205,11 +205,9 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
         /// </summary>
         private static void CreateConfiguration()
         {
-            string defaultConfig = "appsettings.json";
-
             IConfigurationBuilder builder =
                 new ConfigurationBuilder()
-                    .AddJsonFile(defaultConfig, optional: true, reloadOnChange: true);
+                    .AddJsonFile("appsettings.json", optional: true, reloadOnChange: true);
 
             if (System.Diagnostics.Debugger.IsAttached)
             {
@@ -428,8 +426,7 @@ namespace TalviTo.SMI.Tools.Install.Bootstrapper
                     // exist yet, and the API version must be known to choose which adapters to
                     // register.
                     CosMxServiceAPI cosMxServiceAPI = new CosMxServiceAPI(new VersionSettingsManagement());
-                    string cosmxVersion = GetCosMxVersion();
-                    CosMxAPIVersion apiVersion = cosMxServiceAPI.GetCosMxAPIVersion(cosmxVersion);
+                    CosMxAPIVersion apiVersion = cosMxServiceAPI.GetCosMxAPIVersion(GetCosMxVersion());
                        
                     switch(apiVersion)
                     {

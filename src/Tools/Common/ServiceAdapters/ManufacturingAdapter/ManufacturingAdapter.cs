@@ -218,8 +218,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
         /// </summary>
         public async Task Reboot()
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Reboot", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Reboot", new EventLogFormat { IsBold = true });
             try
             {
                 // The setting only switches between a real and a simulated reboot. The
@@ -268,8 +267,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public async Task<bool> ConfigureDateTime()
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Configure Date and Time", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Configure Date and Time", new EventLogFormat { IsBold = true });
             try
             {
                 if (!_manufacturingSettings.DateTimeSettings.ConfigureDateTime)
@@ -349,8 +347,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
         /// </summary>
         public async Task<bool> ConfigureDisk()
         {
-            var eventlogFormat = new EventLogFormat {IsBold =true };
-            LogEvent(LogEventType.Information, "Begin Configure Disk", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Configure Disk", new EventLogFormat { IsBold = true });
 
             string? scriptPath = null;
             try
@@ -411,8 +408,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public async Task<bool> ConfigurePCBANetworks(string computerName)
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Configure PCBA Networks and COM ports", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Configure PCBA Networks and COM ports", new EventLogFormat { IsBold = true });
             try
             {
                 // A relative script path is resolved against the application folder, not the
@@ -463,8 +459,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public string SetComputerNameFromSerial(string serialNumber)
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Set Computer Name", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Set Computer Name", new EventLogFormat { IsBold = true });
             // Reset on every call so that Reboot only acts on a rename made by the most recent
             // call.
             ComputerNameChange = false;
@@ -541,8 +536,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public bool SetupInstrumentConfigurationFile(string serialNumber)
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Setup Instrument Settings File", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Setup Instrument Settings File", new EventLogFormat { IsBold = true });
             bool result = true;
 
             try
@@ -587,8 +581,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
         /// </summary>
         public bool SetupDashFiles(string instrumentSerialNumber)
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Setup Dash Configuration Files", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Setup Dash Configuration Files", new EventLogFormat { IsBold = true });
             bool result = true;
 
             try
@@ -683,8 +676,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public bool SetupAtoMxConfigurationFiles()
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Setup AtoMx Configuration Files", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Setup AtoMx Configuration Files", new EventLogFormat { IsBold = true });
 
             try
             {
@@ -718,8 +710,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public bool SetupEnviromentVariables()
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Configure Environment Variables", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Configure Environment Variables", new EventLogFormat { IsBold = true });
 
             try
             {
@@ -741,8 +732,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public bool SetupFirewallRules()
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Setup Firewall Rules", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Setup Firewall Rules", new EventLogFormat { IsBold = true });
 
             try
             {
@@ -765,8 +755,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                         if (!ruleResult)
                         {
                             // No rule match criteria, ignore, Application does not exist
-                            string StrToFind = "No rules match the specified criteria";
-                            if (!_windowsServiceAdapter.Error.Contains(StrToFind, StringComparison.OrdinalIgnoreCase))
+                            if (!_windowsServiceAdapter.Error.Contains("No rules match the specified criteria", StringComparison.OrdinalIgnoreCase))
                             {
                                 LogEvent(LogEventType.Error,_windowsServiceAdapter.Error);
                             }
@@ -796,8 +785,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public bool SetupAssets()
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Copy Assets", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Copy Assets", new EventLogFormat { IsBold = true });
 
             try
             {
@@ -815,7 +803,6 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
                 File.Copy(sourceFile, destFile, true);
 
 
-                bool result = true;
                 foreach (var shortcut in _manufacturingSettings.AssetPaths.Shortcuts.Values)
                 {
                     if (!shortcut.Ignore)
@@ -845,7 +832,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
 
 
-                return result;
+                return true;
             }
             catch (Exception ex)
             {
@@ -882,8 +869,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public async Task<bool> InstallPostgres()
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Progress Install", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Progress Install", new EventLogFormat { IsBold = true });
 
             try
             {
@@ -942,8 +928,7 @@ namespace TalviTo.SMI.Tools.Common.ServiceAdapters.ManufacturingAdapter
 
         public async Task<bool> InstallSplunk()
         {
-            var eventlogFormat = new EventLogFormat { IsBold = true };
-            LogEvent(LogEventType.Information, "Begin Splunk Install", eventlogFormat);
+            LogEvent(LogEventType.Information, "Begin Splunk Install", new EventLogFormat { IsBold = true });
 
             try
             {
