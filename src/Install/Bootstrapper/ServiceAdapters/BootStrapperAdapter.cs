@@ -603,7 +603,7 @@ namespace TalviTo.SMI.Install.Bootstrapper.ServiceAdapters
                 string groupStarted = "##[group]";
                 if (data.StartsWith(groupStarted))
                 {
-                    TriggerEvent(data.Substring(groupStarted.Length) ?? "", LogEventType.Information);
+                    TriggerEvent(data.Substring(groupStarted.Length), LogEventType.Information);
                 }
                 else
                 {
